@@ -1,10 +1,8 @@
 using System;
 using System.Runtime.CompilerServices;
 using BepInEx;
-using BepInEx.Configuration;
 using FistVR;
 using HarmonyLib;
-using OtherLoader;
 using UnityEngine;
 
 public class HMGRecoilPose : MonoBehaviour
