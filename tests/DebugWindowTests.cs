@@ -30,4 +30,35 @@ public class DebugWindowTests
         }
         finally { Thread.CurrentThread.CurrentCulture = was; }
     }
+
+    // Job 12: registered guns share one look, edited live through the window.
+    [Fact]
+    public void WindowEditsTheSharedLookOfRegisteredGuns()
+    {
+        Host.Setup();
+        GunshipMainGunFire gun = Host.BuildGun(), other = Host.BuildGun();
+        HMGDebugWindow.Register(gun);
+        HMGDebugWindow.Register(other);
+        Assert.Same(gun.Look, other.Look);
+        Engine.Frame(0.01f);
+        GUI.Enter("Head glow (outer)", "#FF0000");
+        GUI.Enter("Length x", 2f);
+        Engine.Frame(0.01f);
+        Assert.Equal(new[] { 1f, 0f, 0f }, new[] { other.Look.BoltColor.r, other.Look.BoltColor.g, other.Look.BoltColor.b });
+        Assert.Equal(2f, other.Look.BoltLengthScale);
+
+        GUI.Click("Copy values");
+        Engine.Frame(0.01f);
+        Assert.Contains("    public float BoltLengthScale = 2f;", GUIUtility.systemCopyBuffer);
+        Assert.Single(GUIUtility.systemCopyBuffer.Split('\n'), l => l.StartsWith("// GunshipMainGun: BoltLength 16.26, BoltWidth 0.15"));
+
+        GUI.Click("Reset this tab");
+        Engine.Frame(0.01f);
+        Assert.Equal(1f, gun.Look.BoltLengthScale);
+        Assert.Equal(new PulseBoltLook().BoltColor, gun.Look.BoltColor);
+
+        Input.PressKey(KeyCode.F8);
+        Engine.Frame(0.01f);
+        Assert.Empty(GUI.Drawn);
+    }
 }
