@@ -1,17 +1,60 @@
 using System;
+using System.Linq;
 using FistVR;
 using UnityEngine;
 
-// Does the game's part for the tests: the player, a main camera, ground, two hands, a round
-// prefab registered with AM, a flash config in FXM, and the gun built as its prefab would be.
+// The start: does the game's part around the mod. BepInEx creates the plugin; the game sets
+// up the player, a main camera, ground, two hands, a round prefab registered with AM and a
+// flash config in FXM, and builds the gun as its prefab would be. Then a hand grabs the gun,
+// holds the trigger for a second and lets go, and what happened is printed.
+public static class Program
+{
+    public static void Main()
+    {
+        Host.Setup();
+        GunshipMainGunFire gun = Host.BuildGun();
+        Host.Hold(gun, true);
+        AudioSource[] sources = gun.GetComponentsInChildren<AudioSource>(true);
+        Host.Hand.Input.TriggerPressed = true;
+        Host.Run(1f);
+        Console.WriteLine("After holding the trigger for 1 s:");
+        Report(gun, sources);
+        Host.Hand.Input.TriggerPressed = false;
+        Host.Run(0.3f);
+        Console.WriteLine("0.3 s after letting go:");
+        Report(gun, sources);
+    }
+
+    static void Report(GunshipMainGunFire gun, AudioSource[] sources)
+    {
+        Console.WriteLine("  shots fired: " + Host.Hand.Buzzes.Count);
+        foreach (CombineTracerFX tracer in UnityEngine.Object.FindObjectsOfType<CombineTracerFX>())
+        {
+            LineRenderer line = tracer.transform.Find("TracerOuter").GetComponent<LineRenderer>();
+            Console.WriteLine("  tracer at " + line.GetPosition(0) + (line.enabled ? ", line " + Vector3.Distance(line.GetPosition(0), line.GetPosition(1)).ToString("0.00") + " m" : ", released, smoke fading"));
+        }
+        Transform pose = gun.transform.Find("RecoilingPoseHolder");
+        Console.WriteLine("  recoil pose: offset " + pose.localPosition + ", turned " + Quaternion.Angle(pose.localRotation, Quaternion.identity).ToString("0.00") + " deg, GetRecoilZ " + gun.GetRecoilZ().ToString("0.000"));
+        Console.WriteLine("  player at " + GM.CurrentPlayerRoot.position);
+        Console.WriteLine("  sounds: one-shots [" + string.Join(", ", sources[0].PlayedOneShots.Select(c => c.name)) + "], loop " + (sources[1].isPlaying ? "playing" : "stopped"));
+    }
+}
+
 public static class Host
 {
     public static FVRViveHand Hand, OtherHand;
     public static Transform Prefabs;
+    static bool s_started;
 
     public static void Setup()
     {
         Engine.Reset();
+        // BepInEx creates the plugin once, when the game starts; its patches stay for the run.
+        if (!s_started)
+        {
+            s_started = true;
+            new GameObject("BepInEx_Manager").AddComponent<HMGPlugin>();
+        }
         // Prefabs sit under an inactive object, out of the running scene, as assets do.
         Prefabs = new GameObject("Prefabs").transform;
         Prefabs.gameObject.SetActive(false);
@@ -102,28 +145,3 @@ public static class Host
     }
 }
 
-// Attachments as their prefabs are laid out.
-public static class Parts
-{
-    // A stock whose mesh reaches 0.3 m behind its pivot.
-    public static FistVR.AttachableStock Stock()
-    {
-        GameObject go = new GameObject("Stock");
-        FistVR.FVRFireArmAttachment att = go.AddComponent<FistVR.FVRFireArmAttachment>();
-        FistVR.AttachableStock stock = go.AddComponent<FistVR.AttachableStock>();
-        att.AttachmentInterface = stock;
-        stock.Attachment = att;
-        Mesh mesh = new Mesh { bounds = new Bounds(new Vector3(0f, 0f, -0.15f), new Vector3(0.05f, 0.1f, 0.3f)) };
-        go.AddComponent<MeshFilter>().sharedMesh = mesh;
-        go.AddComponent<MeshRenderer>();
-        return stock;
-    }
-
-    public static T Device<T>(bool withMuzzle) where T : FistVR.MuzzleDevice, new()
-    {
-        GameObject go = new GameObject(typeof(T).Name);
-        T device = go.AddComponent<T>();
-        if (withMuzzle) device.Muzzle = Host.Child(go.transform, "Muzzle", new Vector3(0f, 0f, 0.15f)).transform;
-        return device;
-    }
-}
