@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -58,6 +60,43 @@ public class DebugWindowTests
         Assert.Equal(new PulseBoltLook().BoltColor, gun.Look.BoltColor);
 
         Input.PressKey(KeyCode.F8);
+        Engine.Frame(0.01f);
+        Assert.Empty(GUI.Drawn);
+    }
+
+    [Fact]
+    public void SectionResetTouchesOnlyItsSection()
+    {
+        string[] sections = { "Bolt|Lens", "Trail", "Glow", "Spark" };
+        PulseBoltLook defaults = new PulseBoltLook();
+        for (int section = 0; section < 4; section++)
+        {
+            PulseBoltLook look = new PulseBoltLook();
+            foreach (FieldInfo f in typeof(PulseBoltLook).GetFields())
+                f.SetValue(look, f.FieldType == typeof(float) ? 9f : f.FieldType == typeof(bool) ? !(bool)f.GetValue(look) : new Color(0f, 0f, 0f, 0f));
+            look.ResetSection(section);
+            foreach (FieldInfo f in typeof(PulseBoltLook).GetFields())
+                Assert.True(Regex.IsMatch(f.Name, "^(" + sections[section] + ")") == f.GetValue(look).Equals(f.GetValue(defaults)), f.Name);
+        }
+    }
+
+    [Fact]
+    public void WindowIgnoresPartialHexAndHidesWhenItsGunsAreGone()
+    {
+        Host.Setup();
+        GunshipMainGunFire gun = Host.BuildGun();
+        HMGDebugWindow.Register(gun);
+        Engine.Frame(0.01f);
+        Color before = gun.Look.BoltColor;
+        foreach (string typed in new[] { "#FF00", "#GG0000" })
+        {
+            GUI.Enter("Head glow (outer)", typed);
+            Engine.Frame(0.01f);
+            Assert.Equal(before, gun.Look.BoltColor);
+        }
+        Assert.NotEmpty(GUI.Drawn);
+        UnityEngine.Object.Destroy(gun.gameObject);
+        Engine.Frame(0.01f);
         Engine.Frame(0.01f);
         Assert.Empty(GUI.Drawn);
     }

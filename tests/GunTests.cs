@@ -5,26 +5,15 @@ using Xunit;
 // The jobs of a held gun, each through GunshipMainGunFire as the game drives it.
 public class GunTests
 {
-    static BallisticProjectile[] Rounds() { return Object.FindObjectsOfType<BallisticProjectile>(); }
-
-    static GunshipMainGunFire Fire(System.Action<GunshipMainGunFire> configure = null, bool twoHanded = true)
-    {
-        Host.Setup();
-        GunshipMainGunFire gun = Host.BuildGun(configure);
-        Host.Hold(gun, twoHanded);
-        Host.Hand.Input.TriggerPressed = true;
-        return gun;
-    }
-
     // Job 2: one round on the trigger frame, then one per 1/RoundsPerSecond, from the muzzle,
     // inside the spread cone, at the muzzle velocity; none after release.
     [Fact]
     public void HeldTriggerFiresRoundsAtTheRate()
     {
-        GunshipMainGunFire gun = Fire(g => { g.RoundsPerSecond = 10f; g.SpreadDegrees = 2f; g.MuzzleVelocityMultiplier = 0.5f; g.transform.rotation = Quaternion.Euler(-20f, 0f, 0f); });
+        GunshipMainGunFire gun = Rig.Fire(g => { g.RoundsPerSecond = 10f; g.SpreadDegrees = 2f; g.MuzzleVelocityMultiplier = 0.5f; g.transform.rotation = Quaternion.Euler(-20f, 0f, 0f); });
         Vector3 muzzle = gun.MuzzlePos.position, aim = gun.MuzzlePos.forward;
         Engine.Frame(0.01f);
-        BallisticProjectile round = Assert.Single(Rounds());
+        BallisticProjectile round = Assert.Single(Rig.Rounds());
         Assert.True(Vector3.Distance(muzzle, round.transform.position) < 1e-4f);
         Assert.InRange(Vector3.Angle(aim, round.transform.forward), 0f, 2.001f);
         Vector3 p = round.transform.position;
@@ -32,17 +21,17 @@ public class GunTests
         Assert.InRange(Vector3.Distance(p, round.transform.position) / 0.01f, 449f, 451f);
 
         Host.Run(0.98f, 0.01f);
-        Assert.Equal(10, Rounds().Length);
+        Assert.Equal(10, Rig.Rounds().Length);
         Host.Hand.Input.TriggerPressed = false;
         Host.Run(0.5f, 0.01f);
-        Assert.Equal(10, Rounds().Length);
+        Assert.Equal(10, Rig.Rounds().Length);
     }
 
     // Job 3 (loop mode): StartClip once, LoopClip looping while held, StopClip on release.
     [Fact]
     public void LoopModePlaysStartLoopAndStop()
     {
-        GunshipMainGunFire gun = Fire();
+        GunshipMainGunFire gun = Rig.Fire();
         AudioSource[] sources = gun.GetComponentsInChildren<AudioSource>(true);
         AudioSource oneShot = sources[0], loop = sources[1];
         Host.Run(1.5f);
@@ -59,7 +48,7 @@ public class GunTests
     [Fact]
     public void EveryShotFlashes()
     {
-        GunshipMainGunFire gun = Fire(g => g.FlashEffectSize = MuzzleEffectSize.Huge);
+        GunshipMainGunFire gun = Rig.Fire(g => g.FlashEffectSize = MuzzleEffectSize.Huge);
         Engine.Frame(0.01f);
         Light light = Assert.Single(Object.FindObjectsOfType<Light>());
         Assert.Equal(gun.FlashColor, light.color);
@@ -73,11 +62,11 @@ public class GunTests
     [Fact]
     public void TracerFollowsEachRoundUntilItIsGone()
     {
-        GunshipMainGunFire gun = Fire(g => { g.SpreadDegrees = 0f; g.BoltLightRange = 5f; });
+        GunshipMainGunFire gun = Rig.Fire(g => { g.SpreadDegrees = 0f; g.BoltLightRange = 5f; });
         Engine.Frame(0.01f);
         Host.Hand.Input.TriggerPressed = false;
         Host.Run(0.05f);
-        BallisticProjectile round = Assert.Single(Rounds());
+        BallisticProjectile round = Assert.Single(Rig.Rounds());
         CombineTracerFX tracer = Assert.Single(Object.FindObjectsOfType<CombineTracerFX>());
         Assert.All(round.GetComponentsInChildren<Renderer>(true), r => Assert.False(r.enabled));
         Assert.Equal(5f, round.GetComponent<Light>().range);
@@ -101,7 +90,7 @@ public class GunTests
     [Fact]
     public void ShotsKickThePoseAndOneHandedThrowsTheGun()
     {
-        GunshipMainGunFire gun = Fire();
+        GunshipMainGunFire gun = Rig.Fire();
         Transform holder = gun.transform.Find("RecoilingPoseHolder");
         foreach (string part in new[] { "Model", "Barrel", "Mount_Stock" }) Assert.NotNull(holder.Find(part));
         Host.Run(0.05f);
@@ -112,7 +101,7 @@ public class GunTests
         Host.Run(1f);
         Assert.Equal(0f, gun.GetRecoilZ());
 
-        gun = Fire(twoHanded: false);
+        gun = Rig.Fire(twoHanded: false);
         Host.Run(0.49f);
         Assert.True(gun.IsHeld);
         Host.Run(0.1f);
@@ -123,22 +112,27 @@ public class GunTests
     }
 
     // Job 7: airborne, each shot blasts the player back against it; on the ground, shooting
-    // level, the shake is taken back out and the player ends where they stood.
+    // level, the shake is taken back out and the player ends where they stood; one-handed,
+    // the shots shove the player back.
     [Fact]
     public void ShotsBlastAnAirbornePlayerAndShakeAGroundedOne()
     {
-        Fire();
+        Rig.Fire();
         Transform root = GM.CurrentPlayerRoot;
         Host.Run(0.3f);
         Host.Hand.Input.TriggerPressed = false;
         Host.Run(0.5f);
         Assert.True(Vector3.Distance(root.position, Vector3.zero) < 1e-4f);
 
-        Fire();
+        Rig.Fire();
         root = GM.CurrentPlayerRoot;
         root.position = new Vector3(0f, 5f, 0f);
         Host.Run(0.3f);
         Assert.True(root.position.z < -0.1f);
+
+        Rig.Fire(g => g.OneHandPushback = 0f, false);
+        Host.Run(0.3f);
+        Assert.True(GM.CurrentPlayerRoot.position.z < -0.2f);
     }
 
     // Job 9: a muzzle device moves the shot's origin to its Muzzle plus the clearance, and
@@ -146,7 +140,7 @@ public class GunTests
     [Fact]
     public void MuzzleDeviceMovesTheOriginAndSoftensTheKick()
     {
-        GunshipMainGunFire gun = Fire(g => { g.ShakePosition = 0f; g.SpreadDegrees = 0f; });
+        GunshipMainGunFire gun = Rig.Fire(g => { g.ShakePosition = 0f; g.SpreadDegrees = 0f; });
         Engine.Frame(0.01f);
         float bareKick = gun.GetRecoilZ();
 
@@ -158,7 +152,7 @@ public class GunTests
         Host.Hold(gun, true);
         Host.Hand.Input.TriggerPressed = true;
         Engine.Frame(0.01f);
-        Assert.True(Vector3.Distance(origin, Assert.Single(Rounds()).transform.position) < 1e-4f);
+        Assert.True(Vector3.Distance(origin, Assert.Single(Rig.Rounds()).transform.position) < 1e-4f);
         Assert.Equal(bareKick * gun.BarrelRecoilMultiplier, gun.GetRecoilZ(), 5);
     }
 }

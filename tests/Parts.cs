@@ -25,3 +25,34 @@ public static class Parts
         return device;
     }
 }
+
+// A gun held and fired in a fresh scene, and what its shots did.
+public static class Rig
+{
+    public static GunshipMainGunFire Fire(System.Action<GunshipMainGunFire> configure = null, bool twoHanded = true)
+    {
+        Host.Setup();
+        GunshipMainGunFire gun = Host.BuildGun(configure);
+        Host.Hold(gun, twoHanded);
+        Host.Hand.Input.TriggerPressed = true;
+        return gun;
+    }
+
+    public static FistVR.BallisticProjectile[] Rounds() { return Object.FindObjectsOfType<FistVR.BallisticProjectile>(); }
+
+    // The widest angle between a round and the muzzle's aim on the frame it left, over a
+    // second of fire.
+    public static float MaxSpread(GunshipMainGunFire gun)
+    {
+        float spread = 0f;
+        System.Collections.Generic.HashSet<FistVR.BallisticProjectile> seen = new System.Collections.Generic.HashSet<FistVR.BallisticProjectile>(Rounds());
+        for (int frame = 0; frame < 90; frame++)
+        {
+            Vector3 aim = gun.MuzzlePos.forward;
+            Engine.Frame(1f / 90f);
+            foreach (FistVR.BallisticProjectile round in Rounds())
+                if (seen.Add(round)) spread = Mathf.Max(spread, Vector3.Angle(aim, round.transform.forward));
+        }
+        return spread;
+    }
+}

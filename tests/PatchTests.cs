@@ -55,15 +55,7 @@ public class PatchTests
 
             Host.Hold(gun, true);
             Host.Hand.Input.TriggerPressed = true;
-            // Each round's angle to the muzzle's aim, on the frame it leaves.
-            System.Collections.Generic.HashSet<BallisticProjectile> seen = new System.Collections.Generic.HashSet<BallisticProjectile>();
-            for (int frame = 0; frame < 90; frame++)
-            {
-                Vector3 aim = gun.MuzzlePos.forward;
-                Engine.Frame(1f / 90f);
-                foreach (BallisticProjectile round in Object.FindObjectsOfType<BallisticProjectile>())
-                    if (seen.Add(round)) spread[shouldered] = Mathf.Max(spread[shouldered], Vector3.Angle(aim, round.transform.forward));
-            }
+            spread[shouldered] = Rig.MaxSpread(gun);
         }
         Assert.InRange(spread[1], 0f, 2.6f * 0.05f);
         Assert.InRange(spread[0], 0.5f, 2.6f * Mathf.Lerp(1f, 0.05f, 0.35f));
@@ -106,5 +98,28 @@ public class PatchTests
         other.Attachment.DetachFromMount();
         Assert.Empty(gun.Attachments);
         Assert.Null(other.Attachment.curMount);
+    }
+
+    // The postfix never turns the game's refusal into a yes, and reaches mounts on an
+    // attachment through their root mount; an unmounted stock runs its own OnAttach.
+    [Fact]
+    public void PostfixOnlyRefusesAndUnmountedStocksRunTheirOwnAttach()
+    {
+        Host.Setup();
+        GunshipMainGunFire gun = Host.BuildGun();
+        MuzzleDevice brake = Parts.Device<MuzzleDevice>(true);
+        brake.AttachToMount(gun.AttachmentMounts[1]);
+        FVRFireArmAttachmentMount rail = Host.Child(brake.transform, "Rail", Vector3.zero).AddComponent<FVRFireArmAttachmentMount>();
+        rail.Parent = brake;
+        Assert.False(rail.isMountableOn(Parts.Device<Suppressor>(true)));
+        Assert.True(rail.isMountableOn(Parts.Device<MuzzleDevice>(true)));
+        Assert.False(gun.AttachmentMounts[1].isMountableOn(Parts.Device<MuzzleDevice>(true)));
+
+        FVRFireArm rifle = FireArm();
+        Parts.Device<MuzzleDevice>(true).AttachToMount(rifle.AttachmentMounts[0]);
+        Assert.False(rifle.AttachmentMounts[0].isMountableOn(Parts.Device<Suppressor>(true)));
+
+        MethodInfo prefix = typeof(HMGPlugin).Assembly.GetType("HMGAttachableStockPatch").GetMethod("OnAttachPrefix", BindingFlags.NonPublic | BindingFlags.Static);
+        Assert.True((bool)prefix.Invoke(null, new object[] { Parts.Stock() }));
     }
 }

@@ -119,15 +119,19 @@ namespace UnityEngine
 
         static string Byte(float v) { return ((int)Math.Round(Mathf.Clamp01(v) * 255f)).ToString("X2"); }
 
-        // "#RRGGBB" or "#RRGGBBAA".
+        // "#RGB", "#RGBA", "#RRGGBB" or "#RRGGBBAA", as the engine reads them.
         public static bool TryParseHtmlString(string htmlString, out Color color)
         {
             color = new Color(0f, 0f, 0f, 1f);
-            if (htmlString == null || !htmlString.StartsWith("#") || (htmlString.Length != 7 && htmlString.Length != 9)) return false;
+            if (htmlString == null || !htmlString.StartsWith("#")) return false;
+            string hex = htmlString.Substring(1);
+            int width = hex.Length == 3 || hex.Length == 4 ? 1 : hex.Length == 6 || hex.Length == 8 ? 2 : 0;
+            if (width == 0) return false;
             float[] ch = { 0f, 0f, 0f, 1f };
-            for (int i = 0; i * 2 + 1 < htmlString.Length; i++)
+            for (int i = 0; i * width < hex.Length; i++)
             {
-                if (!int.TryParse(htmlString.Substring(i * 2 + 1, 2), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out int b)) return false;
+                string digits = width == 1 ? new string(hex[i], 2) : hex.Substring(i * 2, 2);
+                if (!int.TryParse(digits, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out int b)) return false;
                 ch[i] = b / 255f;
             }
             color = new Color(ch[0], ch[1], ch[2], ch[3]);
