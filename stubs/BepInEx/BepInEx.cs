@@ -7,16 +7,7 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
-        public string GUID { get; }
-        public string Name { get; }
-        public string Version { get; }
-
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
-        }
+        public BepInPlugin(string GUID, string Name, string Version) { }
     }
 
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour { }

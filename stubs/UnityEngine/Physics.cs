@@ -7,13 +7,13 @@ namespace UnityEngine
 
     public sealed class Rigidbody : Component
     {
-        public bool isKinematic, useGravity = true;
+        public bool isKinematic;
         public Vector3 velocity, angularVelocity;
 
         internal void Step(float dt)
         {
             if (isKinematic) return;
-            if (useGravity) velocity += Physics.gravity * dt;
+            velocity += Physics.gravity * dt;
             transform.position += velocity * dt;
         }
     }
@@ -32,7 +32,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public float distance;
         public Collider collider;
         public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
@@ -79,7 +78,7 @@ namespace UnityEngine
                     || !Slab(o.y, d.y, Mathf.Abs(half.y) + radius, ref enter, ref exit)
                     || !Slab(o.z, d.z, Mathf.Abs(half.z) + radius, ref enter, ref exit)) continue;
                 best = enter;
-                hitInfo = new RaycastHit { point = origin + dir * enter, distance = enter, collider = box };
+                hitInfo = new RaycastHit { point = origin + dir * enter, collider = box };
             }
             return hitInfo.collider != null;
         }

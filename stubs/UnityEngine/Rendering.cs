@@ -62,7 +62,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) { m_pixels[y * width + x] = color; }
-        public Color GetPixel(int x, int y) { return m_pixels[y * width + x]; }
         public void Apply() { }
     }
 
@@ -175,8 +174,6 @@ namespace UnityEngine
         public float startWidth = 1f, endWidth = 1f;
         public Color startColor = Color.white, endColor = Color.white;
 
-        public int positionCount { get { return m_positions.Length; } }
-
         public void SetVertexCount(int count) { System.Array.Resize(ref m_positions, count); }
         public void SetPosition(int index, Vector3 position) { m_positions[index] = position; }
         public Vector3 GetPosition(int index) { return m_positions[index]; }
@@ -220,7 +217,7 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public struct Particle
+        struct Particle
         {
             public Vector3 position, velocity;
             public float startLifetime, age, startSize;
@@ -309,8 +306,6 @@ namespace UnityEngine
         public SizeOverLifetimeModule sizeOverLifetime { get { return new SizeOverLifetimeModule(this); } }
 
         public int particleCount { get { return m_live.Count; } }
-
-        public Particle[] GetParticles() { return m_live.ToArray(); }
 
         public void Emit(EmitParams emitParams, int count)
         {
