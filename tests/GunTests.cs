@@ -144,13 +144,10 @@ public class GunTests
         Engine.Frame(0.01f);
         float bareKick = gun.GetRecoilZ();
 
-        Host.Setup();
-        gun = Host.BuildGun(g => g.ShakePosition = 0f);
+        gun = Rig.Fire(g => g.ShakePosition = 0f);
         MuzzleDevice brake = Parts.Device<MuzzleDevice>(true);
         brake.AttachToMount(gun.AttachmentMounts[1]);
         Vector3 origin = brake.Muzzle.position + brake.Muzzle.forward * gun.BarrelMuzzleClearance;
-        Host.Hold(gun, true);
-        Host.Hand.Input.TriggerPressed = true;
         Engine.Frame(0.01f);
         Assert.True(Vector3.Distance(origin, Assert.Single(Rig.Rounds()).transform.position) < 1e-4f);
         Assert.Equal(bareKick * gun.BarrelRecoilMultiplier, gun.GetRecoilZ(), 5);

@@ -42,8 +42,7 @@ public class PatchTests
         float[] spread = new float[2];
         for (int shouldered = 0; shouldered < 2; shouldered++)
         {
-            Host.Setup();
-            GunshipMainGunFire gun = Host.BuildGun(g => g.transform.position = new Vector3(0.17f, 1.48f, shouldered == 1 ? 0.5f : 1f));
+            GunshipMainGunFire gun = Rig.Fire(g => g.transform.position = new Vector3(0.17f, 1.48f, shouldered == 1 ? 0.5f : 1f));
             Assert.False(gun.HasStockPos());
             AttachableStock stock = Parts.Stock();
             stock.Attachment.AttachToMount(gun.AttachmentMounts[0]);
@@ -52,9 +51,6 @@ public class PatchTests
             Assert.Equal("HMG_StockAnchor", anchor.name);
             Assert.True(Vector3.Distance(stock.transform.position + Vector3.back * 0.3f, anchor.position) < 1e-4f);
             Assert.Equal(shouldered == 1, gun.IsShouldered());
-
-            Host.Hold(gun, true);
-            Host.Hand.Input.TriggerPressed = true;
             spread[shouldered] = Rig.MaxSpread(gun);
         }
         Assert.InRange(spread[1], 0f, 2.6f * 0.05f);

@@ -29,7 +29,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, double>> s_destroys = new List<KeyValuePair<Object, double>>();
         static readonly Dictionary<string, MethodInfo> s_messages = new Dictionary<string, MethodInfo>();
         static double s_time, s_fixedTime;
-        internal static int s_frame;
+        static int s_frame;
         public const float FixedStep = 0.02f;
 
         public static void Frame(float deltaTime)
@@ -64,8 +64,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in s_objects) { go.m_destroyed = true; foreach (Component c in go.m_components) c.m_destroyed = true; }
-            s_objects.Clear();
+            foreach (GameObject go in s_objects.ToArray()) MarkDestroyed(go);
             s_routines.Clear();
             s_destroys.Clear();
             s_time = s_fixedTime = 0;
@@ -114,11 +113,16 @@ namespace UnityEngine
             foreach (Transform child in go.transform.m_children.ToArray()) Awaken(child.gameObject);
         }
 
-        // OnDisable for every enabled behaviour under an object that is no longer active.
+        // OnDisable for an enabled behaviour that has had its Awake, on an active object.
+        internal static void SendOnDisable(Component c)
+        {
+            if (c is Behaviour b && b.enabled && c.m_awoken && c.gameObject.activeInHierarchy) Send(c, "OnDisable");
+        }
+
+        // OnDisable for every enabled behaviour under an object that is about to be inactive.
         internal static void Disable(GameObject go)
         {
-            foreach (Component c in go.m_components.ToArray())
-                if (c is Behaviour b && b.enabled && c.m_awoken) Send(c, "OnDisable");
+            foreach (Component c in go.m_components.ToArray()) SendOnDisable(c);
             foreach (Transform child in go.transform.m_children.ToArray())
                 if (child.gameObject.activeSelf) Disable(child.gameObject);
         }
@@ -139,7 +143,7 @@ namespace UnityEngine
             }
             else if (obj is Component c)
             {
-                if (c is Behaviour b && b.enabled && c.m_awoken && c.gameObject.activeInHierarchy) Send(c, "OnDisable");
+                SendOnDisable(c);
                 c.gameObject.m_components.Remove(c);
                 c.m_destroyed = true;
             }
@@ -387,7 +391,7 @@ namespace UnityEngine
             get { return m_enabled; }
             set
             {
-                if (m_enabled && !value && m_awoken && gameObject.activeInHierarchy) Engine.Send(this, "OnDisable");
+                if (!value) Engine.SendOnDisable(this);
                 m_enabled = value;
             }
         }
@@ -461,6 +465,8 @@ namespace UnityEngine
             Vector3 p = position, s = lossyScale;
             Quaternion r = rotation;
             bool was = gameObject.activeInHierarchy;
+            bool now = gameObject.activeSelf && (parent == null || parent.gameObject.activeInHierarchy);
+            if (was && !now) Engine.Disable(gameObject);
             Detach();
             m_parent = parent;
             if (parent != null) parent.m_children.Add(this);
@@ -471,9 +477,7 @@ namespace UnityEngine
                 Vector3 ps = parent == null ? Vector3.one : parent.lossyScale;
                 localScale = new Vector3(s.x / ps.x, s.y / ps.y, s.z / ps.z);
             }
-            bool now = gameObject.activeInHierarchy;
-            if (was && !now) Engine.Disable(gameObject);
-            else if (!was && now) Engine.Awaken(gameObject);
+            if (!was && now) Engine.Awaken(gameObject);
         }
 
         internal void Detach()
