@@ -627,6 +627,15 @@
 			m_outer.enabled = false;
 			m_core.enabled = false;
 			if (m_lens != null) { m_lens.enabled = false; }
+			// The round can outlive its tracer (too slow, or past MaxBoltLife), so its own
+			// renderers are shown again. Destroyed renderers are skipped.
+			if (m_stockRends != null)
+			{
+				for (int i = 0; i < m_stockRends.Length; i++)
+				{
+					if (m_stockRends[i] != null) { m_stockRends[i].enabled = true; }
+				}
+			}
 			// No smoke: tear down at once. With a rope the object stays for the fade-out.
 			Destroy(gameObject, m_smoke != null ? 0.65f : 0f);
 		}
