@@ -1,8 +1,5 @@
 using System;
-using HarmonyLib;
-using System.Collections.Generic;
 using UnityEngine;
-using Random = UnityEngine.Random;
 
 /// <summary>Minimal FVRPhysicalObject that fires in your hand.</summary>
     public class GunshipMainGunFire : FistVR.FVRPhysicalObject

@@ -1,6 +1,5 @@
 using FistVR;
 using HarmonyLib;
-using UnityEngine;
 
 // A stock attached to a mount whose parent is not an FVRFireArm skips AttachableStock's
 // own OnAttach/OnDetach and runs only the base FVRFireArmAttachmentInterface versions.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using UnityEngine;
-using FistVR;
 
 // In-game window for tuning the look of the pulse bolts. All registered guns share one
 // PulseBoltLook, so changes apply live; "Copy values" puts the current values on the

@@ -1,6 +1,5 @@
 using FistVR;
 using HarmonyLib;
-using UnityEngine;
 
 // Suppressors cannot be mounted on the gunship gun: any mount whose root mount belongs
 // to a GunshipMainGunFire refuses them. Other attachments and other guns are untouched.

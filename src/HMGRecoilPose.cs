@@ -1,8 +1,4 @@
-using System;
-using System.Runtime.CompilerServices;
-using BepInEx;
 using FistVR;
-using HarmonyLib;
 using UnityEngine;
 
 public class HMGRecoilPose : MonoBehaviour
