@@ -12,9 +12,9 @@ public class HMGRecoilPose : MonoBehaviour
     private float m_pitch, m_yaw, m_back;
 
     // Per axis kick spring: [0]=pitch [1]=yaw [2]=roll [3]=posX [4]=posY [5]=posZ.
-    private readonly float[] m_kx = new float[6];
+    private readonly float[] m_kx = new float[DOF];
 
-    private readonly float[] m_kv = new float[6];
+    private readonly float[] m_kv = new float[DOF];
 
     private const int DOF = 6;
 
@@ -22,7 +22,7 @@ public class HMGRecoilPose : MonoBehaviour
     {
         get
         {
-            return !(m_holder != null) ? 0f : (0f - m_holder.localPosition.z);
+            return m_holder != null ? 0f - m_holder.localPosition.z : 0f;
         }
     }
 
@@ -32,31 +32,31 @@ public class HMGRecoilPose : MonoBehaviour
     /// </summary>
     public static HMGRecoilPose Create(GunshipMainGunFire gun)
     {
-        Transform transform = gun.transform;
-        GameObject gameObject = new GameObject("RecoilingPoseHolder");
-        gameObject.transform.SetParent(transform, worldPositionStays: false);
-        HMGRecoilPose hMGRecoilPose = gameObject.AddComponent<HMGRecoilPose>();
-        hMGRecoilPose.m_gun = gun;
-        hMGRecoilPose.m_holder = gameObject.transform;
-        Reparent(transform.Find("Model"), gameObject.transform);
-        Reparent(transform.Find("Mount_Stock"), gameObject.transform);
-        if (gun.MuzzlePos != null && gun.MuzzlePos != transform)
+        Transform root = gun.transform;
+        GameObject holder = new GameObject("RecoilingPoseHolder");
+        holder.transform.SetParent(root, worldPositionStays: false);
+        HMGRecoilPose pose = holder.AddComponent<HMGRecoilPose>();
+        pose.m_gun = gun;
+        pose.m_holder = holder.transform;
+        Reparent(root.Find("Model"), holder.transform);
+        Reparent(root.Find("Mount_Stock"), holder.transform);
+        if (gun.MuzzlePos != null && gun.MuzzlePos != root)
         {
-            Reparent(TopChild(transform, gun.MuzzlePos), gameObject.transform);
+            Reparent(TopChild(root, gun.MuzzlePos), holder.transform);
         }
         if (gun.AttachmentMounts != null)
         {
             for (int i = 0; i < gun.AttachmentMounts.Count; i++)
             {
-                FVRFireArmAttachmentMount fVRFireArmAttachmentMount = gun.AttachmentMounts[i];
-                if (!(fVRFireArmAttachmentMount == null))
+                FVRFireArmAttachmentMount mount = gun.AttachmentMounts[i];
+                if (mount != null)
                 {
-                    fVRFireArmAttachmentMount.ParentToThis = true;
-                    Reparent(TopChild(transform, fVRFireArmAttachmentMount.transform), gameObject.transform);
+                    mount.ParentToThis = true;
+                    Reparent(TopChild(root, mount.transform), holder.transform);
                 }
             }
         }
-        return hMGRecoilPose;
+        return pose;
     }
 
     /// <summary>
@@ -75,7 +75,7 @@ public class HMGRecoilPose : MonoBehaviour
     {
         // Skips parts already under the holder, since the muzzle and mounts may share a top-level
         // child.
-        if (!(t == null) && !(t == holder) && !(t.parent == holder))
+        if (t != null && t != holder && t.parent != holder)
         {
             t.SetParent(holder, worldPositionStays: true);
         }
@@ -90,20 +90,17 @@ public class HMGRecoilPose : MonoBehaviour
             if (oneHanded && gun.OneHandClimbPerShot > 0f)
             {
                 m_tPitch = Mathf.Min(m_tPitch + gun.OneHandClimbPerShot * stockMult, gun.OneHandClimbMax * stockMult);
-            }
-            if (oneHanded && gun.OneHandClimbPerShot > 0f)
-            {
-                m_tYaw = Mathf.Clamp(m_tYaw + UnityEngine.Random.Range(0f - gun.RecoilYawPerShot, gun.RecoilYawPerShot) * mult, (0f - gun.RecoilMaxYaw) * Mathf.Max(1f, mult), gun.RecoilMaxYaw * Mathf.Max(1f, mult));
+                m_tYaw = Mathf.Clamp(m_tYaw + UnityEngine.Random.Range(-gun.RecoilYawPerShot, gun.RecoilYawPerShot) * mult, -gun.RecoilMaxYaw * Mathf.Max(1f, mult), gun.RecoilMaxYaw * Mathf.Max(1f, mult));
             }
         }
         else
         {
             m_tPitch = Mathf.Min(m_tPitch + gun.OneHandPitchPerShot * stockMult, gun.OneHandMaxPitch);
-            float num = m_tYaw + UnityEngine.Random.Range(0f - gun.RecoilYawPerShot, gun.RecoilYawPerShot) * mult;
+            float yaw = m_tYaw + UnityEngine.Random.Range(-gun.RecoilYawPerShot, gun.RecoilYawPerShot) * mult;
             // The yaw cap only widens for mult above 1; for example, a max of 3 with mult 2 gives
             // ±6.
-            float num2 = gun.RecoilMaxYaw * Mathf.Max(1f, mult);
-            m_tYaw = Mathf.Clamp(num, 0f - num2, num2);
+            float maxYaw = gun.RecoilMaxYaw * Mathf.Max(1f, mult);
+            m_tYaw = Mathf.Clamp(yaw, -maxYaw, maxYaw);
             float damp = gun.KickbackCushion();
             m_tBack = Mathf.Min(m_tBack + gun.RecoilKickback * mult * damp, gun.RecoilMaxKickback * Mathf.Max(1f, mult) * damp);
         }
@@ -160,7 +157,7 @@ public class HMGRecoilPose : MonoBehaviour
         m_tPitch = Mathf.Lerp(m_tPitch, 0f, recovery);
         m_tYaw = Mathf.Lerp(m_tYaw, 0f, recovery);
         // Pushback returns 1.8 times faster than pitch and yaw.
-        m_tBack = Mathf.Lerp(m_tBack, 0f, 1f - Mathf.Exp((0f - m_gun.RecoilRecovery) * 1.8f * deltaTime));
+        m_tBack = Mathf.Lerp(m_tBack, 0f, 1f - Mathf.Exp(-m_gun.RecoilRecovery * 1.8f * deltaTime));
         float attack = 1f - Mathf.Exp(-m_gun.RecoilAttack * deltaTime);
         // The pose eases toward the targets set by Kick instead of snapping to them.
         m_pitch = Mathf.Lerp(m_pitch, m_tPitch, attack);
@@ -168,7 +165,7 @@ public class HMGRecoilPose : MonoBehaviour
         m_back = Mathf.Lerp(m_back, m_tBack, attack);
 
         float speed = Mathf.Max(1f, m_gun.KickReturnSpeed);
-        float decay = Mathf.Exp(0f - speed * deltaTime);
+        float decay = Mathf.Exp(-speed * deltaTime);
         for (int i = 0; i < DOF; i++)
         {
             float x = m_kx[i];
@@ -185,7 +182,7 @@ public class HMGRecoilPose : MonoBehaviour
         }
 
         // Pitch up raises the gun (-Euler.x = up).
-        m_holder.localRotation = Quaternion.Euler(0f - m_pitch + m_kx[0], m_yaw + m_kx[1], m_kx[2]);
+        m_holder.localRotation = Quaternion.Euler(-m_pitch + m_kx[0], m_yaw + m_kx[1], m_kx[2]);
         // z is negated so positive pushback and kick move the gun toward -z, matching the sign
         // BackOffset undoes.
         m_holder.localPosition = new Vector3(m_kx[3], m_kx[4], (0f - m_back) - m_kx[5]);
