@@ -17,11 +17,11 @@ public class HMGMuzzleFlashFX : MonoBehaviour
 
     public static HMGMuzzleFlashFX Create(Transform muzzle, MuzzleEffectEntry[] entries, MuzzleEffectSize size)
     {
-        GameObject gameObject = new GameObject("HMG_MuzzleFlash");
-        gameObject.transform.SetParent(muzzle, false);
-        gameObject.transform.localPosition = Vector3.zero;
-        gameObject.transform.localRotation = Quaternion.identity;
-        HMGMuzzleFlashFX fx = gameObject.AddComponent<HMGMuzzleFlashFX>();
+        GameObject go = new GameObject("HMG_MuzzleFlash");
+        go.transform.SetParent(muzzle, false);
+        go.transform.localPosition = Vector3.zero;
+        go.transform.localRotation = Quaternion.identity;
+        HMGMuzzleFlashFX fx = go.AddComponent<HMGMuzzleFlashFX>();
         // Build parents the flash copies under this object, so they follow the muzzle and are
         // destroyed along with it.
         fx.Build(muzzle, entries, size);
@@ -75,7 +75,7 @@ public class HMGMuzzleFlashFX : MonoBehaviour
                 GameObject system = Instantiate(prefabs[index], muzzle.position, muzzle.rotation);
                 // The copy keeps its world pose when reparented, so it sits at the muzzle pose it
                 // was created with.
-                system.transform.SetParent(base.transform);
+                system.transform.SetParent(transform);
                 ParticleSystem ps = system.GetComponent<ParticleSystem>();
                 if (ps == null)
                 {
@@ -108,8 +108,8 @@ public class HMGMuzzleFlashFX : MonoBehaviour
         {
             return;
         }
-        Transform reference = at != null ? at : base.transform;
-        ps.transform.position = at != null ? pos : base.transform.position;
+        Transform reference = at != null ? at : transform;
+        ps.transform.position = at != null ? pos : transform.position;
         // Adds a random roll about the forward axis so that repeated shots do not look identical.
         ps.transform.rotation = reference.rotation * Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), Vector3.forward);
         // Emit adds particles without restarting the system, so a flash that is still burning is
