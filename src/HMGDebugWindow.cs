@@ -310,8 +310,7 @@ public class HMGDebugWindow : MonoBehaviour
         }
         if (GUILayout.Button("Reset all"))
         {
-            // 4 is the number of sections and must match s_tabs.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < s_tabs.Length; i++)
             {
                 l.ResetSection(i);
             }
