@@ -132,7 +132,7 @@
 				// The 0.02 s floor keeps a zero or negative TrailLifetime from reaching the trail.
 				m_smoke.time = Mathf.Max(0.02f, look.TrailLifetime);
 				// The trail is 6 in wide, 0.1524 m at scale 1.
-				float tw = 0.0254f * 6f * look.TrailWidthScale; // 6 in wide
+				float tw = U * 6f * look.TrailWidthScale;
 				m_smoke.startWidth = tw;
 				m_smoke.endWidth = tw;
 				m_smoke.autodestruct = false;
@@ -312,7 +312,6 @@
 				Release();
 				return;
 			}
-			// The release checks start from the second frame.
 			m_frames++;
 			// The release checks are skipped on the first LateUpdate after creation, so the round
 			// gets one frame to be moved before IsMoving and speed are judged.
@@ -389,7 +388,7 @@
 				if (m_smoke != null)
 				{
 					SetRopeGradient(1f);
-					float tw = 0.0254f * 6f * look.TrailWidthScale;
+					float tw = U * 6f * look.TrailWidthScale;
 					m_smoke.startWidth = tw;
 					m_smoke.endWidth = tw;
 					m_smoke.time = Mathf.Max(0.02f, look.TrailLifetime);
@@ -442,9 +441,7 @@
 			{
 				// The trail emitter sits up to 150 inches behind the tip, never behind
 				// the muzzle.
-				float emitD = Mathf.Min(3.81f, traveled);
-				// The limit of 3.81 m is 150 inches. Near the muzzle the emitter sits at the
-				// muzzle point.
+				float emitD = Mathf.Min(TrailBackU * U, traveled);
 				m_smoke.transform.position = curr - m_dir * emitD;
 			}
 			EmitGlow(prev, curr, traveled);
@@ -511,7 +508,7 @@
 			Vector3 vel = (to - from) / dt;
 			// The anchor is 50 in (1.27 m) behind the tip, or the muzzle point if the round has
 			// travelled less.
-			Vector3 anchor = to - m_dir * Mathf.Min(0.0254f * 50f, traveled);
+			Vector3 anchor = to - m_dir * Mathf.Min(GlowBackU * U, traveled);
 			for (int i = 0; i < cnt; i++)
 			{
 				Color c = Color.Lerp(m_cfg.Look.GlowColorA, m_cfg.Look.GlowColorB, Random.value);
@@ -554,8 +551,7 @@
 				return;
 			}
 			// Constant density along the travelled distance.
-			float want = dist * m_sparkDensity * 0.35f;
-			m_sparkAcc += want;
+			m_sparkAcc += dist * m_sparkDensity * 0.35f;
 			int count = Mathf.Min((int)m_sparkAcc, 16);
 			// As with the glow, only the fraction carries over and sparks beyond 16 in a frame are
 			// dropped. Example: 1 m moved at density 10 gives 3.5, so 3 sparks now and 0.5 kept.
@@ -581,12 +577,11 @@
 				Vector3 v = axis * speed;
 				float life = Random.Range(0.2f, 0.5f);
 
-				Color c = RandomSparkColor();
 				ep.position = p;
 				ep.velocity = v;
 				ep.startLifetime = life;
 				ep.startSize = 0.012f * m_sparkSize; // visual only, not collision
-				ep.startColor = c;
+				ep.startColor = RandomSparkColor();
 				m_hairs.Emit(ep, 1); // Stretch hair
 
 				// Eye glints: short burst riding the same origin/velocity, each in one of
@@ -694,13 +689,13 @@
 			// Round glow dot for the spray around the bolt line.
 			s_softTex = new Texture2D(64, 64, TextureFormat.RGBA32, false);
 			s_softTex.wrapMode = TextureWrapMode.Clamp;
-			int S = s_softTex.width;
-			for (int y = 0; y < S; y++)
+			int softSize = s_softTex.width;
+			for (int y = 0; y < softSize; y++)
 			{
-				for (int x = 0; x < S; x++)
+				for (int x = 0; x < softSize; x++)
 				{
-					float u = (x + 0.5f) / S * 2f - 1f;
-					float v = (y + 0.5f) / S * 2f - 1f;
+					float u = (x + 0.5f) / softSize * 2f - 1f;
+					float v = (y + 0.5f) / softSize * 2f - 1f;
 					float r = Mathf.Clamp01(1f - Mathf.Sqrt(u * u + v * v));
 					r = r * r * (3f - 2f * r);
 					s_softTex.SetPixel(x, y, new Color(r, r, r, r));
@@ -710,13 +705,13 @@
 			// Spark tile, 32x32, round falloff.
 			s_sparkTex = new Texture2D(32, 32, TextureFormat.RGBA32, false);
 			s_sparkTex.wrapMode = TextureWrapMode.Clamp;
-			int ss = s_sparkTex.width;
-			for (int y = 0; y < ss; y++)
+			int tileSize = s_sparkTex.width;
+			for (int y = 0; y < tileSize; y++)
 			{
-				for (int x = 0; x < ss; x++)
+				for (int x = 0; x < tileSize; x++)
 				{
-					float u = (x + 0.5f) / ss * 2f - 1f;
-					float v = (y + 0.5f) / ss * 2f - 1f;
+					float u = (x + 0.5f) / tileSize * 2f - 1f;
+					float v = (y + 0.5f) / tileSize * 2f - 1f;
 					float r = Mathf.Clamp01(1f - Mathf.Sqrt(u * u + v * v));
 					r *= r; // quadratic falloff
 					s_sparkTex.SetPixel(x, y, new Color(r, r, r, r));
