@@ -391,17 +391,17 @@ using UnityEngine;
                     if (AirPushback > 0f) FistVR.GM.CurrentMovementManager.Blast(-shotDir, AirPushback, false);
             }
 
-            float dev = HasBarrelDevice() ? BarrelRecoilMultiplier : 1f;
-            float shm = HasBarrelDevice() ? BarrelShakeMultiplier  : 1f;
+            float deviceRecoil = HasBarrelDevice() ? BarrelRecoilMultiplier : 1f;
+            float deviceShake  = HasBarrelDevice() ? BarrelShakeMultiplier  : 1f;
 
             if (m_playerFX != null)
-                m_playerFX.Shake(ScreenShakeAmount * shm * (IsShouldered() ? ShoulderedCushion : 1f), ScreenShakeTime);
+                m_playerFX.Shake(ScreenShakeAmount * deviceShake * (IsShouldered() ? ShoulderedCushion : 1f), ScreenShakeTime);
 
             bool twoHanded  = IsTwoHanded();
             // Stock and muzzle device only. The one-hand multiplier is kept out because it is
             // passed to Kick separately. For example, shouldered with a device gives 0.35 × 0.6 =
             // 0.21, while one-handed with no attachments gives 3.
-            float gunRecoil = StockFactor(StockRecoilMultiplier) * dev;
+            float gunRecoil = StockFactor(StockRecoilMultiplier) * deviceRecoil;
             float totalMult = (twoHanded ? 1f : OneHandRecoilMultiplier) * gunRecoil;
 
             if (m_recoilPose != null)
@@ -516,7 +516,7 @@ using UnityEngine;
             // Each shoulder is ShoulderDrop below the head and ShoulderSide to either side. The
             // rear of the stock counts if it is within ShoulderRadius of either one, and squared
             // distances are compared to avoid a square root.
-            Vector3   base_ = head.position - Vector3.up * ShoulderDrop;
+            Vector3   shoulderMid = head.position - Vector3.up * ShoulderDrop;
             Vector3   right = head.right;
             // The head's right is flattened so head roll doesn't move the shoulders up or down.
             // World right is used if it is vertical.
@@ -524,8 +524,8 @@ using UnityEngine;
             if (right.sqrMagnitude < 0.0001f) right = Vector3.right;
             right.Normalize();
             float r2 = ShoulderRadius * ShoulderRadius;
-            return (rear - (base_ + right * ShoulderSide)).sqrMagnitude <= r2
-                || (rear - (base_ - right * ShoulderSide)).sqrMagnitude <= r2;
+            return (rear - (shoulderMid + right * ShoulderSide)).sqrMagnitude <= r2
+                || (rear - (shoulderMid - right * ShoulderSide)).sqrMagnitude <= r2;
         }
 
         // The stock's rear point: its most rearward (backwards-facing) mesh
@@ -548,8 +548,6 @@ using UnityEngine;
                 float s = Vector3.Dot(cand, rearDir);
                 if (s > best) { best = s; bestPoint = cand; }
             }
-            // projected onto the line through the stock's pivot, never in
-            // front of the pivot
             Vector3 stPos = st.transform.position;
             // The point is measured along the line through the stock's pivot, and the Max keeps it
             // at the pivot or behind it, never in front.
